@@ -6,6 +6,7 @@ public class Pt
 {
 	public int X;
 	public string Name { get; set; }
+	internal int Y { get { return X; } }
 	public Pt() {}
 	public Pt(int x) { X = x; }
 }
@@ -77,6 +78,7 @@ public class ExpressionTests
 	{
 		Check("pt.X", typeof(int), Expression.Field(pt, typeof(Pt).GetField("X").FieldHandle));
 		Check("pt.Name", typeof(string), Expression.Property(pt, typeof(Pt).GetProperty("Name").GetGetMethod().MethodHandle));
+		Check("pt.Y", typeof(int), Expression.Property(pt, typeof(Pt).GetProperty("Y", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetGetMethod(true).MethodHandle));
 		Assert.Throws<ArgumentException>(() => Expression.Field(s, typeof(Pt).GetField("X")));
 	}
 
@@ -101,6 +103,7 @@ public class ExpressionTests
 	{
 		Check("new [] {x, y}", typeof(int[]), Expression.NewArrayInit(typeof(int), x, y));
 		Check("new System.Int32[,](x, y)", typeof(int[,]), Expression.NewArrayBounds(typeof(int), x, y));
+		Check("new System.Int32[](x)", typeof(int[]), Expression.NewArrayBounds(typeof(int), x));
 		Check("Index(arr, x)", typeof(int), Expression.Index(arr, x));
 		Check("Len(arr)", typeof(int), Expression.Len(arr));
 	}

@@ -141,9 +141,7 @@ namespace System.Expressions
             PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (PropertyInfo pi in properties)
             {
-                // GetGetMethod() with no argument returns only a public getter, so a property with
-                // a non-public getter is not matched here.
-                if (pi.CanRead && pi.GetGetMethod() == method)
+                if (pi.CanRead && pi.GetGetMethod(true) == method)
                     return pi;
             }
             throw new Exception("The method '" + method.DeclaringType + "." + method.Name + "' is not a property get accessor");
@@ -664,9 +662,9 @@ namespace System.Expressions
                 ValidateIntegerArg(b.Type);
             }
 
-            // MakeArrayType(rank) always gives a multi-dimensional array type, even with one
-            // bound, so the result type differs from the int[] made by NewArrayInit.
-            return new NewArrayExpression(ExpressionType.NewArrayBounds, type.MakeArrayType(bounds.Length), bounds);
+            // MakeArrayType(rank) gives a multi-dimensional array type even for rank 1, so one
+            // bound makes a plain vector like the int[] made by NewArrayInit.
+            return new NewArrayExpression(ExpressionType.NewArrayBounds, bounds.Length == 1 ? type.MakeArrayType() : type.MakeArrayType(bounds.Length), bounds);
         }
 
         public static NewArrayExpression NewArrayBounds(RuntimeTypeHandle typeHandle, params Expression[] bounds)
