@@ -53,7 +53,7 @@ namespace System.Expressions
         public virtual void BuildString(StringBuilder sb)
         {
             sb.Append("[");
-            sb.Append(this.nodeType.ToString());
+            sb.Append(this.nodeType);
             sb.Append("]");
         }
 
@@ -481,7 +481,7 @@ namespace System.Expressions
             }
             else if (ps != null && ps.Length > 0)
             {
-                throw new ArgumentException(string.Format("Incorrect number of parameters supplied for lambda declaration"));
+                throw new ArgumentException("Incorrect number of parameters supplied for lambda declaration");
             }
         }
 
@@ -635,18 +635,14 @@ namespace System.Expressions
             return New((System.Reflection.ConstructorInfo)System.Reflection.MethodInfo.GetMethodFromHandle(methodHandle), args, bindings);
         }
 
-        /// <summary>
-        /// The casts to the array types pick the (handle, args, bindings) overload rather than
-        /// recursing into this one.
-        /// </summary>
         public static NewExpression New(RuntimeMethodHandle methodHandle, params Expression[] args)
         {
-            return New(methodHandle, args, (Binding[])null);
+            return New(methodHandle, args, null);
         }
 
         public static NewExpression New(RuntimeMethodHandle methodHandle, params Binding[] bindings)
         {
-            return New(methodHandle, (Expression[])null, bindings);
+            return New(methodHandle, null, bindings);
         }
 
         /// <summary>

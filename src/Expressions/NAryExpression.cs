@@ -65,7 +65,7 @@ namespace System.Expressions
 				// parentheses.
 				case ExpressionType.NewArrayBounds:
 					sb.Append("new ");
-					sb.Append(Type.ToString());
+					sb.Append(Type);
 					sb.Append("(");
 					for (int i = 0, n = expressions.Count; i < n; i++)
 					{
