@@ -10,7 +10,7 @@ namespace System.Expressions
 
 		#region Internal
 		/// <summary>
-		/// The node type is passed in rather than taken from the member.
+		/// The result type is passed in rather than taken from the member.
 		/// </summary>
 		internal MemberExpression(
 			Expression expr,
